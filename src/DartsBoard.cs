@@ -214,7 +214,7 @@ public class DartsBoard : MonoBehaviour
                 continue;
             // Distance to the nearer bounding wire. The innermost ring only has an outer wire, so
             // a large sentinel value stands in for the inner one.
-            float distance = Mathf.Min( Mathf.Abs(radius[i].r - r), (i<radius.Length-2? Mathf.Abs(radius[i+1].r-r):1048575f));
+            float distance = Mathf.Min( Mathf.Abs(radius[i].r - r), (i<radius.Length-1? Mathf.Abs(radius[i+1].r-r):1048575f));
             float bounceChance = getChannceToBounce(distance);
 
             if (i == radius.Length - 1)

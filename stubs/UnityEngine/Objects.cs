@@ -267,7 +267,10 @@ namespace UnityEngine
             assets[path] = asset;
             var go = asset as GameObject;
             if (go != null)
-                Engine.objects.RemoveAll(o => go.Hierarchy().Contains(o));
+            {
+                foreach (var o in go.Hierarchy())
+                    Engine.objects.Remove(o);
+            }
         }
 
         public static T Load<T>(string path) where T : Object
@@ -290,7 +293,7 @@ namespace UnityEngine
         {
             frame++;
             objects.RemoveAll(o => !o);
-            var behaviours = Behaviours().ToList();
+            var behaviours = Live().OfType<MonoBehaviour>().ToList();
             foreach (var b in behaviours)
             {
                 if (b && started.Add(b))
@@ -312,8 +315,6 @@ namespace UnityEngine
         {
             return objects.Where(o => o && o.activeSelf).SelectMany(o => o.components).ToList();
         }
-
-        static IEnumerable<MonoBehaviour> Behaviours() { return Live().OfType<MonoBehaviour>(); }
 
         internal static void Send(Component target, string message, params object[] args)
         {

@@ -14,6 +14,7 @@ static class Program
 
     static void Main()
     {
+        UnityEngine.Random.InitState(6); // the same throws each run
         scene = Scene.Build();
         DartsPlayer first = scene.players[0], second = scene.players[1];
         Play("player 0 aims T20", Scene.Throw(first, Scene.hand, scene.Aim(20, 3), 20));

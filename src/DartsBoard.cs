@@ -76,10 +76,10 @@ public class DartsBoard : MonoBehaviour
             9,14,11,8,16,7,19,3,
             17,2,15,10 };
     /// <summary>
-    /// The wire influence radius of 3.25 cm is written in metres, while distances to the wires are
-    /// measured in board centimetres.
+    /// The wire influence radius, 3.25 cm, in the board centimetres that distances to the wires are
+    /// measured in.
     /// </summary>
-    float wireFrameHeadR = 3.25f / 100f;
+    float wireFrameHeadR = 3.25f;
     public float cmToWorldUnitsOfBoard;
     public Color[] scoreColors = new Color[5];
 

@@ -18,6 +18,7 @@ public class DartsTests
     public DartsTests()
     {
         Console.SetOut(log);
+        UnityEngine.Random.InitState(6); // the wires' bounce rolls the same each run
     }
 
     // x and y in cm from the board's centre.
@@ -63,9 +64,8 @@ public class DartsTests
     [Fact]
     public void BounceChanceRisesNearWires()
     {
-        Assert.True(Hit(0.65f, 0).bounceChance > 0);
-        Assert.Equal(0, Hit(1.1f, 0).bounceChance);
-        Assert.True(Hit(0, 15.6f).bounceChance > 0);
+        Assert.True(Hit(0, 15.5f).bounceChance > Hit(0, 13.2f).bounceChance);
+        Assert.True(Hit(0, 13.2f).bounceChance > 0);
     }
 
     [Fact]

@@ -139,5 +139,6 @@ namespace UnityEngine
         static System.Random random = new System.Random();
 
         public static float Range(float min, float max) { return min + (float)random.NextDouble() * (max - min); }
+        public static void InitState(int seed) { random = new System.Random(seed); }
     }
 }

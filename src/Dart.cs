@@ -248,7 +248,6 @@ class Dart : MonoBehaviour
             game.sounds.OnCrowdBooEvent(); // жалобные звуки
         }
 
-        Vector3 norm = collision.contacts[0].normal;
         float angle = Vector3.Angle(transform.forward, -collision.contacts[0].normal);
         // The dart bounces if it arrives more than 70 degrees off the surface normal or with a
         // relative speed below 0.6.
@@ -279,7 +278,6 @@ class Dart : MonoBehaviour
     {
         yield return new WaitForSeconds(delay);
         float alpha = 1;
-        GameObject go = gameObject;
         var meshrends = GetComponentsInChildren<MeshRenderer>();
         // The fade runs from alpha 1 to 0 at one unit per second, so the dart is destroyed about
         // delay plus 1 second after the call.

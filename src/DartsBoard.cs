@@ -29,7 +29,7 @@ public class DartsBoard : MonoBehaviour
                 case 2: result += "D"; break;
                 case 3: result += "T"; break;
             }
-            result = result + string.Empty + baseScore;
+            result += baseScore;
             return result;
         }
         public void DebugLog()
@@ -101,7 +101,7 @@ public class DartsBoard : MonoBehaviour
 
         // Any bust reason uses colour slot 4; otherwise the multiplier 0..3 picks the colour, so
         // scoreColors needs at least 5 entries.
-        Color col = scoreColors[(int)bustReason != 0 ? 4 : score.mult];
+        Color col = scoreColors[bustReason != DartsPlayer.BustReason.NONE ? 4 : score.mult];
         col.a = 0;
         text.color = col;
         text.text = score.ShortString();
@@ -132,11 +132,8 @@ public class DartsBoard : MonoBehaviour
 
     float getChannceToBounce( float line1a, float line2a, Vector3 point)
     {
-        // This value is never used; the distance is taken only to the two sector edge lines.
-        Vector3 zero = new Vector3(Mathf.Cos(0), Mathf.Sin(0), 0);
         // The cross product with a unit direction gives the perpendicular distance from the point
         // to the wire line through the centre.
-        float distFromLineZero = Vector3.Cross(zero, point).magnitude;
         Vector3 line1 = new Vector3(Mathf.Cos(line1a), Mathf.Sin(line1a), 0).normalized;
         Vector3 line2 = new Vector3(Mathf.Cos(line2a), Mathf.Sin(line2a), 0).normalized;
         float distFromLine1 = Vector3.Cross(line1, point).magnitude;
@@ -250,7 +247,7 @@ public class DartsBoard : MonoBehaviour
         // Bulls-eye scores map to the board centre whatever the multiplier.
         if (score == 25)
         {
-            return new Vector3(0,0,0);
+            return Vector3.zero;
         }
         float step = Mathf.PI * 2 / sectorsScore.Length;
         float angle = -step / 2;
@@ -259,21 +256,17 @@ public class DartsBoard : MonoBehaviour
             if (sectorsScore[i] == score)
             {
                 float r = 0f;
-                float rmid;
                 switch (mult)
                 {
                     case 2: // double
-                        rmid = radius[2].r + (radius[1].r - radius[2].r) / 2;
-                        r = rmid;
+                        r = radius[2].r + (radius[1].r - radius[2].r) / 2;
                         break;
                     case 1: // single
                     default:
-                        rmid = radius[3].r + (radius[2].r - radius[3].r) / 2;
-                        r = rmid;
+                        r = radius[3].r + (radius[2].r - radius[3].r) / 2;
                         break;
                     case 3: // triple
-                        rmid = radius[4].r + (radius[3].r - radius[4].r) / 2;
-                        r = rmid;
+                        r = radius[4].r + (radius[3].r - radius[4].r) / 2;
                         break;
                 }
                 // Moves from the sector's starting edge to its centre, for example -9 + 9 = 0
